@@ -17,8 +17,8 @@ namespace SensorFilesToCsv
                 {
                     string csvFolder = folderPath.Substring(9);
 
-                    if (!Directory.Exists(String.Format("csvFiles\\{0}", csvFolder)))
-                        Directory.CreateDirectory(String.Format("csvFiles\\{0}", csvFolder));
+                    if (!Directory.Exists(String.Format("csvFiles/{0}", csvFolder)))
+                        Directory.CreateDirectory(String.Format("csvFiles/{0}", csvFolder));
 
                     foreach (string filePath in Directory.GetFiles(folderPath, "*.txt"))
                     {
@@ -27,16 +27,16 @@ namespace SensorFilesToCsv
 
                         Console.WriteLine(String.Format("transforming file: {0}", filePath));
 
-                        int startIndex = filePath.LastIndexOf('\\') + 1;
+                        int startIndex = filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 
-                        string fileName = filePath.Substring(filePath.LastIndexOf('\\') + 1, filePath.Length - 4 - startIndex);
+                        string fileName = filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1, filePath.Length - 4 - startIndex);
 
                         FileStream csvStream;
 
-                        if (!File.Exists(String.Format("csvFiles\\{0}\\{1}.csv", csvFolder, fileName)))
-                            csvStream = File.Create(String.Format("csvFiles\\{0}\\{1}.csv", csvFolder, fileName));
+                        if (!File.Exists(String.Format("csvFiles/{0}/{1}.csv", csvFolder, fileName)))
+                            csvStream = File.Create(String.Format("csvFiles/{0}/{1}.csv", csvFolder, fileName));
                         else
-                            csvStream = File.OpenWrite(String.Format("csvFiles\\{0}\\{1}.csv", csvFolder, fileName));
+                            csvStream = File.Create(String.Format("csvFiles/{0}/{1}.csv", csvFolder, fileName));
 
                         StreamReader rawFile = File.OpenText(filePath);
                         StreamWriter csvFile = new StreamWriter(csvStream);
