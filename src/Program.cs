@@ -38,8 +38,8 @@ namespace SensorFilesToCsv
                         else
                             csvStream = File.Create(String.Format("csvFiles/{0}/{1}.csv", csvFolder, fileName));
 
-                        StreamReader rawFile = File.OpenText(filePath);
-                        StreamWriter csvFile = new StreamWriter(csvStream);
+                        using StreamReader rawFile = File.OpenText(filePath);
+                        using StreamWriter csvFile = new StreamWriter(csvStream);
 
                         csvFile.WriteLine("timestamp;x;y;z;|V|;dx;dy;dz;d|V|");
 
