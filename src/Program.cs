@@ -55,7 +55,7 @@ namespace SensorFilesToCsv
                                 continue;
 
                             //if line was a comment or doesn't start with a number, skip following code and read next line
-                            if (rawLine.StartsWith("#") || (!rawLine.StartsWith("-") && !numberUnsignedOrNegative.IsMatch(rawLine.ToString().Substring(0, 1))))
+                            if (rawLine.StartsWith("#") || (!rawLine.StartsWith("-") && !numberUnsignedOrNegative.IsMatch(rawLine.Substring(0, 1))))
                                 continue;
 
                             //replace space by ; to get csv values
