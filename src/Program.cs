@@ -29,7 +29,7 @@ namespace SensorFilesToCsv
 
                         int startIndex = filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 
-                        string fileName = filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar) + 1, filePath.Length - 4 - startIndex);
+                        string fileName = filePath.Substring(startIndex, filePath.Length - 4 - startIndex);
 
                         FileStream csvStream;
 
